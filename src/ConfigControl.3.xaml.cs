@@ -1,0 +1,7 @@
+namespace DentalConfigControl
+{
+    /// <summary>
+    /// Receives the control whose manually edited settings were applied.
+    /// </summary>
+    public delegate void ManualSettingsAppliedHandler(ConfigControl ctrl);
+}

@@ -1,0 +1,49 @@
+namespace DentalConfigControl.Services;
+using System;
+using DentalConfig.Services;
+
+public class ApplicationSettingsIOService : IApplicationSettingsIOService
+{
+    internal IApplicationSettingsFactoryService ApplicationSettingsFactory
+    {
+        get;
+    }
+
+    public ApplicationSettingsIOService(IApplicationSettingsFactoryService applicationSettingsFactory)
+    {
+        this.ApplicationSettingsFactory = applicationSettingsFactory;
+    }
+
+    /// <summary>
+    /// Reads one value through a temporary Setting pointing at this setting class and path. A null
+    /// stored value returns null. A value of another type fails the cast.
+    /// </summary>
+    public T? LoadSingleSettingValueFromSettingFile<T>(string settingPath, string settingName) where T:struct
+    {
+        string SettingClassName = this.ApplicationSettingsFactory.SettingClassName;
+        Setting TestSetting = new Setting(settingName, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> { new System.Collections.Generic.KeyValuePair<string, string>(SettingClassName, settingPath) });
+        return (T?)TestSetting.CurrentValueFromUserSettingsFile;
+    }
+
+    public bool StoreSettingToSettingFile<T>(string settingPath, string settingName, T newValue) where T:IEquatable<T>
+    {
+        string SettingClassName = this.ApplicationSettingsFactory.SettingClassName;
+        Setting TestSetting = new Setting(settingName, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> { new System.Collections.Generic.KeyValuePair<string, string>(SettingClassName, settingPath) });
+        T? currentSettingValue = (T?)TestSetting.CurrentValueFromUserSettingsFile;
+
+        // Nothing is written when the stored value already equals newValue. A missing stored value
+        // always leads to a write.
+        if (currentSettingValue != null && currentSettingValue.Equals(newValue))
+        {
+            return false;
+        }
+
+        TestSetting.CurrentValue = newValue;
+        // The value is marked as user-modified before applying. The restart hint is discarded.
+        TestSetting.WasModifiedByUser = true;
+        bool NeedsRestart;
+        TestSetting.ApplySetting(out NeedsRestart);
+
+        return true;
+    }
+}
