@@ -1,5 +1,5 @@
 using DentalConfig;
-using DentalConfig.ConfigBase;
+using static DentalConfig.ConfigBase;
 using DentalConfig.Utils;
 using DentalGUIHelper;
 using System;

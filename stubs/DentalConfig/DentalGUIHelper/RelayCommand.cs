@@ -1,0 +1,27 @@
+// Stand-in for the maker's DentalGUIHelper library (not available): replaces RelayCommand.
+namespace DentalGUIHelper;
+
+using System;
+using System.Windows.Input;
+
+public class RelayCommand : ICommand
+{
+    private readonly Action<object> execute;
+    private readonly Predicate<object> canExecute;
+
+    public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+    {
+        this.execute = execute;
+        this.canExecute = canExecute;
+    }
+
+    public event EventHandler CanExecuteChanged
+    {
+        add => CommandManager.RequerySuggested += value;
+        remove => CommandManager.RequerySuggested -= value;
+    }
+
+    public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
+
+    public void Execute(object parameter) => execute(parameter);
+}
