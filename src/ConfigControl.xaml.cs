@@ -1780,6 +1780,8 @@ namespace DentalConfigControl
 				{
 					return;
 				}
+
+				this.OnManualSettingsApplied();
 			}
 
 			try
