@@ -41,7 +41,8 @@ public static class ErrorReportBox
     public static (Bitmap qrImage, string qrContent) GetQRCode(ErrorReportTraceabilityMetaData meta, bool flag)
     {
         string content = meta.ToString();
-        using QRCodeData data = new QRCodeGenerator().CreateQrCode(content, QRCodeGenerator.ECCLevel.Q);
+        using var generator = new QRCodeGenerator();
+        using QRCodeData data = generator.CreateQrCode(content, QRCodeGenerator.ECCLevel.Q);
         using var png = new MemoryStream(new PngByteQRCode(data).GetGraphic(4));
         using var decoded = new Bitmap(png);
         return (new Bitmap(decoded), content);
