@@ -438,6 +438,8 @@ namespace DentalConfigControl
 						_otherUIElementsForSettingThatShouldBeRemovedWithSetting[setting].Add(settingHeaderLabel);
 
 						newCurRow++;
+						if (actualGrid == settingsGrid)
+							curRow++;
 						if (insertAtRow != null && insertAtRowCorrespondsToThisGrid != settingsGrid && insertAtRowCorrespondsToThisGrid == actualGrid)
 						{
 							insertAtRow = newCurRow + 1;
@@ -878,7 +880,7 @@ namespace DentalConfigControl
 				{
 					if (systemInformationStringGenerator.IsCompleted == false)
 					{
-						if (systemInformationStringGenerator.IsFaulted)
+						if (!systemInformationStringGenerator.IsFaulted)
 						{
 							try
 							{
@@ -1108,7 +1110,8 @@ namespace DentalConfigControl
 
 		/// <summary>
 		/// Case-insensitive substring match on DisplayName or ApplicationSettingName. Settings
-		/// without an ApplicationSettingName never show, and empty text shows all the rest.
+		/// without an ApplicationSettingName or with VisibleInSearch false never show, and empty
+		/// text shows all the rest.
 		/// </summary>
 		public void RunSearch(CollectionView itemsViewOriginal, string text)
 		{
@@ -1116,7 +1119,7 @@ namespace DentalConfigControl
 			itemsViewOriginal.Filter = (object o) =>
 			{
 				Setting result = o as Setting;
-				if (result == null || String.IsNullOrEmpty(result.ApplicationSettingName))
+				if (result == null || String.IsNullOrEmpty(result.ApplicationSettingName) || !result.VisibleInSearch)
 					return false;
 
 				if (string.IsNullOrEmpty(text))
@@ -1227,7 +1230,7 @@ namespace DentalConfigControl
 
 						try
 						{
-							File.WriteAllText(setting.SettingFileFullName, setting.ModifiedSettingXmlString);
+							File.WriteAllText(setting.SettingFileFullName, setting.ModifiedSettingXmlString ?? setting.OriginalSettingXmlString);
 						}
 						catch (Exception ex)
 						{
@@ -1481,7 +1484,7 @@ namespace DentalConfigControl
 				try
 				{
 					var xmlDocument = System.Xml.Linq.XDocument.Load(openFileDialog.FileName);
-					string xmlDocumentString = xmlDocument.Document.ToString();
+					string xmlDocumentString = xmlDocument.Document.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
 
 					bool chosenConfigFound = false;
 					// The document's root name selects the configuration; the first match wins.
@@ -1637,7 +1640,7 @@ namespace DentalConfigControl
 						GeneralTransform transform = grid.TransformToVisual(settingsScrollViewer);
 						Point scrollTo = transform.Transform(new Point(0, 0));
 
-						settingsScrollViewer.ScrollToVerticalOffset(scrollTo.Y);
+						settingsScrollViewer.ScrollToVerticalOffset(settingsScrollViewer.VerticalOffset + scrollTo.Y);
 						if (PlayHighlightBorderSearchResultAnimation(grid, selectedSetting))
 						{
 							break;
@@ -1655,7 +1658,7 @@ namespace DentalConfigControl
 				GeneralTransform transform = foundSetting.TransformToVisual(settingsScrollViewer);
 				Point scrollTo = transform.Transform(new Point(0, 0));
 
-				settingsScrollViewer.ScrollToVerticalOffset(scrollTo.Y);
+				settingsScrollViewer.ScrollToVerticalOffset(settingsScrollViewer.VerticalOffset + scrollTo.Y);
 
 				if (foundSetting.Parent is Grid grid)
 				{
@@ -2015,7 +2018,7 @@ namespace DentalConfigControl
 					{
 						// Remove current validation-failed node and repeat the whole validation.
 						removedApplicationSettings.Add(currentUnknownNode.Name.ToString());
-						var xElementString = currentUnknownNode.ToString();
+						var xElementString = currentUnknownNode.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
 						var modifiedXmlString = xmlString.Replace(xElementString, string.Empty);
 						// Every error in the outer pass overwrites correctedXmlString, so the
 						// result of the last callback is the one returned.
@@ -2093,7 +2096,7 @@ namespace DentalConfigControl
 			if (extensions.Count == 0)
 				throw new ArgumentException("extensions");
 
-			string executablePath = Assembly.GetEntryAssembly().Location;
+			string executablePath = Environment.ProcessPath;
 
 			// The shell replaces %1 with the opened file's path. For C:\App\Tool.exe this gives
 			// "C:\App\Tool.exe" "%1" and the program group "Tool".

@@ -979,8 +979,8 @@ namespace DentalConfigControl
                                 }
                                 if (untype == typeof(uint))
                                 {
-                                    ulong i;
-                                    if (ulong.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out i))
+                                    uint i;
+                                    if (uint.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out i))
                                         return i;
                                     else
                                         continue;

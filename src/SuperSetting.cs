@@ -150,8 +150,8 @@ public class SuperSetting<T> : Setting
                     AddSeperators = false;
                 }
 
-                s.GroupBoxName = this.GroupBoxName;
                 s.ExpanderName = this.ExpanderName;
+                s.GroupBoxName = this.GroupBoxName;
                 // Only descriptors that produced a setting are tracked, so filtered-out ones are
                 // never applied and never counted as modified.
                 this.PropertyDescriptors.Add(g);

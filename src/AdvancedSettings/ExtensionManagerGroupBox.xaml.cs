@@ -34,8 +34,8 @@ public partial class ExtensionManagerGroupBox : UserControl
     }
 
     /// <summary>
-    /// Both Checked and Unchecked route here. IsChecked is bound OneWay, so toggling never updates
-    /// SupportedExtension.IsAssociated.
+    /// Only the user's click routes here, not the binding's setting of IsChecked. IsChecked is
+    /// bound OneWay, so toggling never updates SupportedExtension.IsAssociated.
     /// </summary>
     private void ExtensionToggleButton_UnChecked(object sender, System.Windows.RoutedEventArgs e)
     {

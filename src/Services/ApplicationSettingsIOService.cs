@@ -29,11 +29,10 @@ public class ApplicationSettingsIOService : IApplicationSettingsIOService
     {
         string SettingClassName = this.ApplicationSettingsFactory.SettingClassName;
         Setting TestSetting = new Setting(settingName, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> { new System.Collections.Generic.KeyValuePair<string, string>(SettingClassName, settingPath) });
-        T? currentSettingValue = (T?)TestSetting.CurrentValueFromUserSettingsFile;
 
         // Nothing is written when the stored value already equals newValue. A missing stored value
         // always leads to a write.
-        if (currentSettingValue != null && currentSettingValue.Equals(newValue))
+        if (TestSetting.CurrentValueFromUserSettingsFile is T currentSettingValue && currentSettingValue.Equals(newValue))
         {
             return false;
         }
