@@ -1,15 +1,59 @@
 // Stand-in for the maker's DentalConfig library (not available): replaces the application
 // settings provider and its settings object, whose short type name is the root of the user
-// settings file.
+// settings file. Like the real provider, it loads the values stored there when it is made.
 namespace DentalConfig;
 
 using System;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Xml.Linq;
 
 public abstract class ApplicationSettingsProviderBase
 {
+    /// <summary>
+    /// Loads the stored values from the user settings file when its root is named after this
+    /// type: each child element that names a public member and holds plain text sets it, in the
+    /// form Setting writes it (bool as "1"/"0", where an integer other than 0 or "true" in any
+    /// case is true). Other elements, texts that don't convert and a missing or unreadable file
+    /// leave the defaults.
+    /// </summary>
+    protected ApplicationSettingsProviderBase()
+    {
+        XElement root;
+        try
+        {
+            root = XDocument.Load(UserSettingsFileFullName).Root;
+        }
+        catch (Exception)
+        {
+            return;
+        }
+
+        if (root.Name.LocalName != GetType().Name)
+            return;
+
+        foreach (XElement element in root.Elements())
+        {
+            string name = element.Name.LocalName, text = element.Value;
+            Type type = GetValueType(name);
+            if (type == null || element.HasElements)
+                continue;
+
+            try
+            {
+                if ((Nullable.GetUnderlyingType(type) ?? type) == typeof(bool))
+                    SetValue(name, int.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out int number) ? number != 0 : text.Equals("true", StringComparison.OrdinalIgnoreCase));
+                else
+                    SetValue(name, text);
+            }
+            catch (Exception)
+            {
+                // A text that doesn't convert, or a member that can't be set, keeps its default.
+            }
+        }
+    }
+
     /// <summary>
     /// The user's application-data folder named after the entry program.
     /// </summary>
