@@ -218,10 +218,10 @@ namespace DentalConfigControl
 		/// </summary>
 		public void UpdateGridFromSettings()
 		{
-			// On the new page each control sits inside a wrapper grid, which clearing the top grid
-			// does not detach. A WPF element can have only one visual parent, so the controls are
-			// pulled out first to be placed again.
-			if (ConfigBase.ApplicationSettings.ShowNewSettingsPage && _Settings != null)
+			// A control inside a wrapper grid (new page) or a group box's or expander's grid is not
+			// detached by clearing the top grid. A WPF element can have only one visual parent, so
+			// the controls are pulled out first to be placed again.
+			if (_Settings != null)
 			{
 				foreach (var setting in _Settings)
 				{
@@ -386,6 +386,8 @@ namespace DentalConfigControl
 						createdVisualParent.Content = panel;
 						actualGrid = panel;
 
+						if (insertAtRow != null)
+							MoveChildRows(settingsGrid, curRow, 1);
 						this.settingsGrid.Children.Add(createdVisualParent);
 						Grid.SetColumn(createdVisualParent, 0);
 						Grid.SetRow(createdVisualParent, curRow);
@@ -409,6 +411,11 @@ namespace DentalConfigControl
 						newCurRow = (int)insertAtRow;
 						insertAtRow = newCurRow + 1;
 					}
+
+					// An insert moves the rows from newCurRow on down by the header's and the
+					// setting's rows, so the settings below stay below.
+					if (insertAtRow != null)
+						MoveChildRows(actualGrid, newCurRow, string.IsNullOrEmpty(setting.SpecialSettingHeader) ? 1 : 2);
 
 					if (!string.IsNullOrEmpty(setting.SpecialSettingHeader))
 					{
@@ -690,7 +697,7 @@ namespace DentalConfigControl
 
 					// curRow tracks the next top-grid row. Settings placed into an already
 					// existing container don't advance it.
-					if ((((insertAtRow != null && insertAtRow != curRow) || insertAtRow == null) && actualGrid == settingsGrid) || createdVisualParent != null)
+					if (actualGrid == settingsGrid || createdVisualParent != null)
 						curRow++;
 				}
 			}
@@ -778,6 +785,7 @@ namespace DentalConfigControl
 						if (grid.RowDefinitions.Count > rowId)
 						{
 							grid.RowDefinitions.RemoveAt((int)rowId);
+							MoveChildRows(grid, (int)rowId + 1, -1);
 						}
 					}
 
@@ -791,7 +799,7 @@ namespace DentalConfigControl
 					{
 						foreach (var otherUIElement in otherElements)
 						{
-							var localSettingsGridOtherUIElement = s.WpfControl.GetVisualParent<Grid>();
+							var localSettingsGridOtherUIElement = otherUIElement.GetVisualParent<Grid>();
 							if (localSettingsGridOtherUIElement != null)
 							{
 								int rowIdOtherUiElement = Grid.GetRow(otherUIElement);
@@ -822,6 +830,7 @@ namespace DentalConfigControl
 									}
 
 									localSettingsGridOtherUIElement.RowDefinitions.RemoveAt(rowIdOtherUiElement);
+									MoveChildRows(localSettingsGridOtherUIElement, rowIdOtherUiElement + 1, -1);
 								}
 							}
 						}
@@ -833,10 +842,24 @@ namespace DentalConfigControl
 		}
 
 		/// <summary>
+		/// Moves each child of the grid in row fromRow or below by offset rows. Inserting or
+		/// removing a RowDefinition leaves the children's Grid.Row as it is, so this moves the rows
+		/// below with it.
+		/// </summary>
+		private static void MoveChildRows(Grid grid, int fromRow, int offset)
+		{
+			foreach (UIElement child in grid.Children)
+			{
+				if (Grid.GetRow(child) >= fromRow)
+					Grid.SetRow(child, Grid.GetRow(child) + offset);
+			}
+		}
+
+		/// <summary>
 		/// Adds settings to the page, to _Settings and to the save set. With replacesSettingName,
 		/// the named setting's row is removed first, and the new settings go into that grid at that
-		/// row. An unknown name appends instead. The replaced setting stays in _Settings and in the
-		/// save set.
+		/// row. An unknown name appends instead. The replaced setting leaves _Settings and the save
+		/// set.
 		/// </summary>
 		public void AppendOrReplaceSetting(List<Setting> settings, string replacesSettingName = null)
 		{
@@ -851,6 +874,8 @@ namespace DentalConfigControl
 				if (settingToReplace != null)
 				{
 					FindLocalSettingsGridAndRowId(settingToReplace, out insertAtRowCorrespondingToThisGrid, out insertAtRow, true);
+					_Settings.Remove(settingToReplace);
+					_SettingsToConsiderForSaving.Remove(settingToReplace);
 				}
 			}
 

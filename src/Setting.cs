@@ -1016,7 +1016,7 @@ namespace DentalConfigControl
                                     {
                                         // compatibility for data written with ValueConverters:
 
-                                        return Convert.ChangeType(val, untype);
+                                        return Enum.ToObject(untype, val);
                                     }
                                     else
                                     {
@@ -1719,7 +1719,7 @@ namespace DentalConfigControl
 
                     // Matches descendants at any depth, not only direct children of the root.
                     var nodes = rootElement.GetElementsByTagName(this.ApplicationSettingName);
-                    for (int i = 0; i < nodes.Count; i++)
+                    for (int i = nodes.Count - 1; i >= 0; i--)
                         try
                         {
                             rootElement.RemoveChild(nodes[i]);
