@@ -37,7 +37,7 @@ public partial class ExtensionManagerGroupBox : UserControl
     /// Only the user's click routes here, not the binding's setting of IsChecked. IsChecked is
     /// bound OneWay, so toggling never updates SupportedExtension.IsAssociated.
     /// </summary>
-    private void ExtensionToggleButton_UnChecked(object sender, System.Windows.RoutedEventArgs e)
+    private void ExtensionToggleButton_Click(object sender, System.Windows.RoutedEventArgs e)
     {
         DentalConfig.ExtensionManager.ChangeDefaultAppAssociationUsingFileProperties(sender as System.Windows.Controls.Primitives.ToggleButton);
     }

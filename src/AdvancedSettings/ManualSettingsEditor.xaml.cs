@@ -24,8 +24,8 @@ public partial class ManualSettingsEditor : UserControl
             this.manualSettingsListBox.Visibility = Visibility.Collapsed;
             if (manualEditorSettings?.Count == 1)
             {
-                this.singeFileNameTextBlock.Visibility = Visibility.Visible;
-                this.singeFileNameTextBlock.Text = Path.GetFileName(manualEditorSettings[0].SettingFileFullName);
+                this.singleFileNameTextBlock.Visibility = Visibility.Visible;
+                this.singleFileNameTextBlock.Text = Path.GetFileName(manualEditorSettings[0].SettingFileFullName);
             }
         }
 
