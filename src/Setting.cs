@@ -365,10 +365,10 @@ namespace DentalConfigControl
         static void FillComboBox(Setting s, WPF.Controls.ComboBox control, IReadOnlyList<KeyValuePair<string, object>> keyValues, object overrideSettingByThisValue, out object preselection)
         {
             var curr = s.CurrentValueFromApplicationSettingsProvider;
-            object givenBool = null;
+            object currentValueAsItemType = null;
             if (overrideSettingByThisValue == null && keyValues.Count > 0)
                 if (keyValues[0].Value != null)
-                    givenBool = s.CurrentValueFromApplicationSettingsProviderAndPreferThisObjectType(keyValues[0].Value.GetType());
+                    currentValueAsItemType = s.CurrentValueFromApplicationSettingsProviderAndPreferThisObjectType(keyValues[0].Value.GetType());
             preselection = null;
             // When several items match, the last one is preselected. An override value replaces
             // the stored value completely, and an empty list leaves nothing selected.
@@ -385,7 +385,7 @@ namespace DentalConfigControl
                 {
                     if (curr != null && curr.Equals(kv.Value))
                         preselection = cb;
-                    else if (givenBool != null && givenBool != curr && givenBool.Equals(kv.Value))
+                    else if (currentValueAsItemType != null && currentValueAsItemType != curr && currentValueAsItemType.Equals(kv.Value))
                         preselection = cb;
                 }
 
@@ -581,8 +581,6 @@ namespace DentalConfigControl
             }
             else
             {
-                var currType = result.CurrentTypeFromApplicationSettingsProvider;
-
                 object currVal = result.CurrentValueFromApplicationSettingsProvider;
 
                 if (currVal != null)
@@ -648,45 +646,43 @@ namespace DentalConfigControl
         {
             get
             {
-                var res = this._WPFControl;
                 // The control type is chosen from the global page flag at access time, the same
                 // way FromBoolean chooses it. Any other control throws.
                 if (ConfigBase.ApplicationSettings.ShowNewSettingsPage)
                 {
-                    var res2 = this._WPFControl as WPF.Controls.Primitives.ToggleButton;
-                    if (res2 == null)
+                    var toggleButton = this._WPFControl as WPF.Controls.Primitives.ToggleButton;
+                    if (toggleButton == null)
                         throw new ArgumentException("Invalid Setting requires ToggleButton");
 
-                    return res2.IsChecked;
+                    return toggleButton.IsChecked;
                 }
                 else
                 {
-                    var res2 = this._WPFControl as WPF.Controls.CheckBox;
-                    if (res2 == null)
+                    var checkBox = this._WPFControl as WPF.Controls.CheckBox;
+                    if (checkBox == null)
                         throw new ArgumentException("Invalid Setting requires CheckBox");
 
-                    return res2.IsChecked;
+                    return checkBox.IsChecked;
                 }
             }
             set 
             {
-                var res = this._WPFControl;
                 if (ConfigBase.ApplicationSettings.ShowNewSettingsPage)
                 {
-                    var res2 = this._WPFControl as WPF.Controls.Primitives.ToggleButton;
-                    if (res2 == null)
+                    var toggleButton = this._WPFControl as WPF.Controls.Primitives.ToggleButton;
+                    if (toggleButton == null)
                         throw new ArgumentException("Invalid Setting requires ToggleButton");
                     
-                    res2.IsChecked = value;
+                    toggleButton.IsChecked = value;
                 }
 
                 else
                 {
-                    var res2 = this._WPFControl as WPF.Controls.CheckBox;
-                    if (res2 == null)
+                    var checkBox = this._WPFControl as WPF.Controls.CheckBox;
+                    if (checkBox == null)
                         throw new ArgumentException("Invalid Setting requires CheckBox");
 
-                    res2.IsChecked = value;
+                    checkBox.IsChecked = value;
                 }
                
             }
@@ -762,7 +758,7 @@ namespace DentalConfigControl
                     // indeterminate box counts as unchecked here, unlike the single-setting case.
                     // Every registration below shares this one function, so a change in any of
                     // them re-evaluates the whole group.
-                    var supersetting = new Func<Setting, Setting, bool?>((Setting s1, Setting s2) =>
+                    var anyOfTheseSettingsIsChecked = new Func<Setting, Setting, bool?>((Setting s1, Setting s2) =>
                     {
                         foreach (var s in anySetting)
                         {
@@ -778,7 +774,7 @@ namespace DentalConfigControl
             {
                 // Each call overwrites the stored controlling setting, so only the last one is
                 // kept there.
-                MakeVisibilityDependendOnCheckedState(s, visibilityIsDependentOnSettingIsInverted, supersetting);
+                MakeVisibilityDependendOnCheckedState(s, visibilityIsDependentOnSettingIsInverted, anyOfTheseSettingsIsChecked);
             }
         }
         public void MakeVisibilityDependendOnValue<T>(Setting s, Func<T, bool> visibilityDecision)
@@ -849,8 +845,8 @@ namespace DentalConfigControl
             control = new System.Windows.Controls.TextBox();
 
             result._WPFControl = control;
-            var g = result.CurrentValueFromApplicationSettingsProvider;
-            control.Text = g == null ? "" : g.ToString();
+            var storedValue = result.CurrentValueFromApplicationSettingsProvider;
+            control.Text = storedValue == null ? "" : storedValue.ToString();
             control.TextChanged += result.tb_Changed;
 
             return result;
@@ -864,8 +860,8 @@ namespace DentalConfigControl
             control = new System.Windows.Controls.TextBox();
 
             result._WPFControl = control;
-            var g = result.CurrentValueFromApplicationSettingsProvider;
-            control.Text = g == null ? null : g.ToString();
+            var storedValue = result.CurrentValueFromApplicationSettingsProvider;
+            control.Text = storedValue == null ? null : storedValue.ToString();
             control.TextChanged += (object sender, System.Windows.Controls.TextChangedEventArgs args) =>
             {
                 if (String.IsNullOrWhiteSpace(control.Text))
@@ -894,8 +890,8 @@ namespace DentalConfigControl
             control = new System.Windows.Controls.PasswordBox();
 
             result._WPFControl = control;
-            var g = result.CurrentValueFromApplicationSettingsProvider;
-            control.Password = g == null ? "" : g.ToString();
+            var storedValue = result.CurrentValueFromApplicationSettingsProvider;
+            control.Password = storedValue == null ? "" : storedValue.ToString();
 
             control.PasswordChanged += result.pw_Changed;
             return result;
@@ -940,8 +936,8 @@ namespace DentalConfigControl
                             existed = true;
                             if (ApplicationSettingType != null && ApplicationSettingType != typeof(string))
                             {
-                                Type untype = Nullable.GetUnderlyingType(ApplicationSettingType);
-                                if (untype != null)
+                                Type underlyingType = Nullable.GetUnderlyingType(ApplicationSettingType);
+                                if (underlyingType != null)
                                 {
                                     // A blank nullable value counts as found but unset. The caller
                                     // then falls back to the provider value.
@@ -949,8 +945,8 @@ namespace DentalConfigControl
                                         return null; // not set
                                 }
                                 else
-                                    untype = ApplicationSettingType;
-                                if (untype == typeof(double))
+                                    underlyingType = ApplicationSettingType;
+                                if (underlyingType == typeof(double))
                                 {
                                     double d;
                                     // Invariant culture with NumberStyles.Number. "1.5" and
@@ -961,7 +957,7 @@ namespace DentalConfigControl
                                     else
                                         continue;
                                 }
-                                if (untype == typeof(float))
+                                if (underlyingType == typeof(float))
                                 {
                                     float f;
                                     if (float.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out f))
@@ -969,7 +965,7 @@ namespace DentalConfigControl
                                     else
                                         continue;
                                 }
-                                if (untype == typeof(int))
+                                if (underlyingType == typeof(int))
                                 {
                                     int i;
                                     if (int.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out i))
@@ -977,7 +973,7 @@ namespace DentalConfigControl
                                     else
                                         continue;
                                 }
-                                if (untype == typeof(uint))
+                                if (underlyingType == typeof(uint))
                                 {
                                     uint i;
                                     if (uint.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out i))
@@ -987,7 +983,7 @@ namespace DentalConfigControl
                                 }
                                 // Any integer other than 0 is true, as is "true" in any case.
                                 // Every other text, such as "yes", is false.
-                                if (untype == typeof(bool))
+                                if (underlyingType == typeof(bool))
                                 {
                                     int i;
                                     bool b = false;
@@ -1001,7 +997,7 @@ namespace DentalConfigControl
 
                                 // An unknown name comes back as the raw string, not as a
                                 // DentalNotation.
-                                if (untype == typeof(DentalNotation))
+                                if (underlyingType == typeof(DentalNotation))
                                 {
                                     DentalNotation dn;
                                     if (Enum.TryParse(content, out dn))
@@ -1009,14 +1005,14 @@ namespace DentalConfigControl
                                     else
                                         return content;
                                 }
-                                if (untype.IsEnum)
+                                if (underlyingType.IsEnum)
                                 {
                                     long val;
                                     if (long.TryParse(content, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out val))
                                     {
                                         // compatibility for data written with ValueConverters:
 
-                                        return Enum.ToObject(untype, val);
+                                        return Enum.ToObject(underlyingType, val);
                                     }
                                     else
                                     {
@@ -1025,11 +1021,11 @@ namespace DentalConfigControl
                                             // A name that fails to parse is caught by the handler
                                             // below and reported, and the whole lookup returns
                                             // null.
-                                            return Enum.Parse(untype, content);
+                                            return Enum.Parse(underlyingType, content);
                                         }
                                         catch (Exception ex)
                                         {
-                                            throw new Exception("Error parsing value '" + content + "' for Enum of type " + untype.FullName, ex);
+                                            throw new Exception("Error parsing value '" + content + "' for Enum of type " + underlyingType.FullName, ex);
                                         }
                                     }
                                 }
@@ -1037,7 +1033,7 @@ namespace DentalConfigControl
                                 // Taken for types marked XmlType or XmlRoot, or for those without
                                 // GenerateXmlSerializerInclude. The element is re-serialised and
                                 // read back by the reflection-based deserialiser.
-                                if (ApplicationSettingType != null && ApplicationSettingType == untype)
+                                if (ApplicationSettingType != null && ApplicationSettingType == underlyingType)
                                 {
                                     // new version: don't depend anymore on generated XmlSerializer for the whole assembly -> way faster
                                     if (ApplicationSettingType.GetCustomAttributes(typeof(XmlTypeAttribute), true).Count() > 0 ||
@@ -1067,7 +1063,7 @@ namespace DentalConfigControl
                                         {
                                             // Reported and skipped; a later element with the same
                                             // name may still succeed.
-                                            ErrorReporting.HandleException(new Exception("User Settings deserialization failed for type: " + untype.ToString() + " with xml content " + contentString, ex), BuildInfo.BuildNumberDay != 0);
+                                            ErrorReporting.HandleException(new Exception("User Settings deserialization failed for type: " + underlyingType.ToString() + " with xml content " + contentString, ex), BuildInfo.BuildNumberDay != 0);
                                             continue;
                                         }
                                     }
@@ -1076,7 +1072,7 @@ namespace DentalConfigControl
                                 // that into a report and a null result.
                                 if (Debugger.IsAttached)
                                 {
-                                    throw new Exception("Unknown Settings-Type, please add an if here above: " + untype.ToString());
+                                    throw new Exception("Unknown Settings-Type, please add an if here above: " + underlyingType.ToString());
                                 }
                                 // Fallback for other types. The text must be numeric, and it is
                                 // converted to ApplicationSettingType.
@@ -1131,7 +1127,6 @@ namespace DentalConfigControl
                 {
 
                     var applicationSettingsClassName = kvp.Key;
-                    var appSettingFileName = kvp.Value;
 
                     // The match is a plain suffix test on the full type name of the provider.
                     if (applicationSettingsClassName != null && _ApplicationSettingsProvider.GetType().ToString().EndsWith(applicationSettingsClassName))
@@ -1163,7 +1158,6 @@ namespace DentalConfigControl
             {
 
                 var applicationSettingsClassName = kvp.Key;
-                var appSettingFileName = kvp.Value;
 
                 if (applicationSettingsClassName != null && _ApplicationSettingsProvider.GetType().ToString().EndsWith(applicationSettingsClassName))
                 {
@@ -1713,7 +1707,7 @@ namespace DentalConfigControl
                         XmlDeclaration xmldecl = doc.CreateXmlDeclaration("1.0", null, null);
                         doc.AppendChild(xmldecl);
 
-                        rootElement = (XmlElement)doc.CreateElement(applicationSettingsClassName);
+                        rootElement = doc.CreateElement(applicationSettingsClassName);
                         doc.AppendChild(rootElement);
                     }
 
@@ -1766,11 +1760,10 @@ namespace DentalConfigControl
                         else if (this.CurrentValue is IXmlConvertible && (this.CurrentValue as IXmlConvertible).IsConvertible)
                         {
                             var conv = this.CurrentValue as IXmlConvertible;
-                            var wt = conv.WriteType;
-                            switch (wt)
+                            switch (conv.WriteType)
                             {
                                 case XmlConvertibleWriteType.WriteXml:
-                                    settingHolder.InnerXml = (this.CurrentValue as IXmlConvertible).GetObjectAsXML();
+                                    settingHolder.InnerXml = conv.GetObjectAsXML();
                                     break;
                                 case XmlConvertibleWriteType.WriteObject:
                                     conv.WriteObjectInNode(settingHolder);
