@@ -273,9 +273,6 @@ namespace DentalConfigControl
 			if (insertAtRow != null && insertAtRowCorrespondsToThisGrid == this.settingsGrid)
 				curRow = (int)insertAtRow;
 
-			var createdGroupBoxes = _groupBoxes;
-			var createdExpanders = _expandersBoxes;
-
 			for (int i = 0; i < settings.Count; i++)
 			{
 				var setting = settings[i];
@@ -315,10 +312,10 @@ namespace DentalConfigControl
 						GroupBox groupBox = null;
 						if (!string.IsNullOrEmpty(setting.GroupName) && string.IsNullOrEmpty(setting.GroupBoxName) && ConfigBase.ApplicationSettings.ShowNewSettingsPage && !string.IsNullOrEmpty(setting.DisplayName) && !setting.DisplayName.Contains(ConfigBase.Translation["NetworkCopyingSettings"]))
 						{
-							if (createdGroupBoxes.TryGetValue(string.Empty, out groupBox) == false)
+							if (_groupBoxes.TryGetValue(string.Empty, out groupBox) == false)
 							{
 								groupBox = new GroupBox();
-								createdGroupBoxes[string.Empty] = groupBox;
+								_groupBoxes[string.Empty] = groupBox;
 								createdVisualParent = groupBox;
 							}
 							else
@@ -326,10 +323,10 @@ namespace DentalConfigControl
 								actualGrid = groupBox.Content as Grid;
 							}
 						}
-						else if (!string.IsNullOrEmpty(setting.GroupBoxName) && createdGroupBoxes.TryGetValue(setting.GroupBoxName, out groupBox) == false)
+						else if (!string.IsNullOrEmpty(setting.GroupBoxName) && _groupBoxes.TryGetValue(setting.GroupBoxName, out groupBox) == false)
 						{
 							groupBox = new GroupBox();
-							createdGroupBoxes[setting.GroupBoxName] = groupBox;
+							_groupBoxes[setting.GroupBoxName] = groupBox;
 							createdVisualParent = groupBox;
 						}
 						else if (groupBox != null)
@@ -341,10 +338,10 @@ namespace DentalConfigControl
 					if (!string.IsNullOrEmpty(setting.ExpanderName))
 					{
 						Expander expander = null;
-						if (createdExpanders.TryGetValue(setting.ExpanderName, out expander) == false)
+						if (_expandersBoxes.TryGetValue(setting.ExpanderName, out expander) == false)
 						{
 							expander = new Expander();
-							createdExpanders[setting.ExpanderName] = expander;
+							_expandersBoxes[setting.ExpanderName] = expander;
 							createdVisualParent = expander;
 						}
 						else
@@ -546,7 +543,7 @@ namespace DentalConfigControl
 
 							// A SettingUIElement spans both columns from column 0; any other
 							// control sits in the narrow column right of the label.
-							Grid.SetColumn(setting.WpfControl, (setting as SettingUIElement) == null ? 1 : 0);
+							Grid.SetColumn(setting.WpfControl, setting is SettingUIElement ? 0 : 1);
 							Grid.SetRow(setting.WpfControl, 0);
 
 							Grid.SetColumnSpan(setting.WpfControl, setting is SettingUIElement ? 2 : 1);
@@ -568,9 +565,8 @@ namespace DentalConfigControl
 							actualGrid.Children.Add(grid);
 						}
 
-						if (setting.WpfControl is FrameworkElement)
+						if (setting.WpfControl is FrameworkElement elem)
 						{
-							FrameworkElement elem = setting.WpfControl as FrameworkElement;
 							elem.VerticalAlignment = VerticalAlignment.Center;
 
 							// Overwrite framework element tooltip with label tooltip value if provided. 
@@ -1115,7 +1111,7 @@ namespace DentalConfigControl
 
 		public void FilterSettingsList(AutoCompleteComboBoxV2 searchBox)
 		{
-			CollectionView itemsViewOriginal = (CollectionView)CollectionViewSource.GetDefaultView(searchBox.ItemsSource); ;
+			CollectionView itemsViewOriginal = (CollectionView)CollectionViewSource.GetDefaultView(searchBox.ItemsSource);
 			if (itemsViewOriginal == null)
 				return;
 
@@ -1339,11 +1335,8 @@ namespace DentalConfigControl
 							if (File.Exists(settingsFileName))
 							{
 								//backup current user settings
-								var neededBackupAsyncTask = BackUpCurrentSettings(settingsFileName);
-
-								string backedUpFullFileName = await neededBackupAsyncTask;
 								// Keeps the last backup path for the open-folder action.
-								oneOfbackedUpFullFileName = backedUpFullFileName;
+								oneOfbackedUpFullFileName = await BackUpCurrentSettings(settingsFileName);
 
 								File.Delete(settingsFileName);
 							}
@@ -1968,7 +1961,7 @@ namespace DentalConfigControl
 
 			try
 			{
-				System.Xml.Linq.XDocument xmlDocument = new System.Xml.Linq.XDocument();
+				System.Xml.Linq.XDocument xmlDocument;
 				if (isStringInsteadOfFile)
 				{
 					xmlDocument = System.Xml.Linq.XDocument.Parse(xmlToValidate);
@@ -2032,8 +2025,7 @@ namespace DentalConfigControl
 		private string CleanUpXmlDocument(string xmlString, HashSet<string> removedApplicationSettings)
 		{
 			string correctedXmlString = xmlString;
-			var xmlDocument = new System.Xml.Linq.XDocument();
-			xmlDocument = System.Xml.Linq.XDocument.Parse(xmlString);
+			var xmlDocument = System.Xml.Linq.XDocument.Parse(xmlString);
 			xmlDocument.Validate(SettingsXmlSchemaSet(), (o, e) =>
 			{
 				var currentUnknownNode = o as System.Xml.Linq.XElement;
