@@ -1,5 +1,6 @@
 namespace DentalConfigControl.Services;
 using System;
+using System.Collections.Generic;
 using DentalConfig.Services;
 
 public class ApplicationSettingsIOService : IApplicationSettingsIOService
@@ -21,27 +22,26 @@ public class ApplicationSettingsIOService : IApplicationSettingsIOService
     public T? LoadSingleSettingValueFromSettingFile<T>(string settingPath, string settingName) where T:struct
     {
         string SettingClassName = this.ApplicationSettingsFactory.SettingClassName;
-        Setting TestSetting = new Setting(settingName, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> { new System.Collections.Generic.KeyValuePair<string, string>(SettingClassName, settingPath) });
-        return (T?)TestSetting.CurrentValueFromUserSettingsFile;
+        Setting setting = new Setting(settingName, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>(SettingClassName, settingPath) });
+        return (T?)setting.CurrentValueFromUserSettingsFile;
     }
 
     public bool StoreSettingToSettingFile<T>(string settingPath, string settingName, T newValue) where T:IEquatable<T>
     {
         string SettingClassName = this.ApplicationSettingsFactory.SettingClassName;
-        Setting TestSetting = new Setting(settingName, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> { new System.Collections.Generic.KeyValuePair<string, string>(SettingClassName, settingPath) });
+        Setting setting = new Setting(settingName, new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>(SettingClassName, settingPath) });
 
         // Nothing is written when the stored value already equals newValue. A missing stored value
         // always leads to a write.
-        if (TestSetting.CurrentValueFromUserSettingsFile is T currentSettingValue && currentSettingValue.Equals(newValue))
+        if (setting.CurrentValueFromUserSettingsFile is T currentSettingValue && currentSettingValue.Equals(newValue))
         {
             return false;
         }
 
-        TestSetting.CurrentValue = newValue;
+        setting.CurrentValue = newValue;
         // The value is marked as user-modified before applying. The restart hint is discarded.
-        TestSetting.WasModifiedByUser = true;
-        bool NeedsRestart;
-        TestSetting.ApplySetting(out NeedsRestart);
+        setting.WasModifiedByUser = true;
+        setting.ApplySetting(out _);
 
         return true;
     }
