@@ -49,28 +49,28 @@ namespace DentalConfigControl
                 {
                     return;
                 }
-                Color color = this.currentTopColor;
-                Color color2 = this.currentBottomColor;
+                Color topColor = this.currentTopColor;
+                Color bottomColor = this.currentBottomColor;
                 if (this.presetComboBox.SelectedIndex == 0)
                 {
-                    color = ColorParams.GetColorWPFFromXamlOrConfig("ViewerBackgroundTop");
-                    color2 = ColorParams.GetColorWPFFromXamlOrConfig("ViewerBackgroundBottom");
+                    topColor = ColorParams.GetColorWPFFromXamlOrConfig("ViewerBackgroundTop");
+                    bottomColor = ColorParams.GetColorWPFFromXamlOrConfig("ViewerBackgroundBottom");
                 }
                 else if (this.presetComboBox.SelectedIndex > 0)
                 {
                     // Combo index i maps to presetColors[i - 1] because index 0 is the theme item;
                     // this offset relies on every preset producing exactly one item in
                     // FillBackgroundColorComboBox.
-                    color = (Color)ColorConverter.ConvertFromString(this.presetColors[this.presetComboBox.SelectedIndex - 1].Item1);
-                    color2 = (Color)ColorConverter.ConvertFromString(this.presetColors[this.presetComboBox.SelectedIndex - 1].Item2);
+                    topColor = (Color)ColorConverter.ConvertFromString(this.presetColors[this.presetComboBox.SelectedIndex - 1].Item1);
+                    bottomColor = (Color)ColorConverter.ConvertFromString(this.presetColors[this.presetComboBox.SelectedIndex - 1].Item2);
                 }
 
                 if (this.OnColorChanged != null)
                 {
-                    this.OnColorChanged(new Color[] { color, color2 });
+                    this.OnColorChanged(new Color[] { topColor, bottomColor });
                 }
-                this.currentTopColor = color;
-                this.currentBottomColor = color2;
+                this.currentTopColor = topColor;
+                this.currentBottomColor = bottomColor;
                 OnPropertyChanged("IsEditPresetPossible");
                 OnPropertyChanged("IsAddNewPresetPossible");
                 OnPropertyChanged("IsClearAllPresetsPossible");
@@ -78,16 +78,16 @@ namespace DentalConfigControl
             this.presetColors = presetColors;
             this.currentTopColor = currentTopColor;
             this.currentBottomColor = currentBottomColor;
-            DeletePresetCommand = new RelayCommand(new Action<object>(DeletePreset));
-            EditPresetCommand = new RelayCommand(new Action<object>(EditPreset));
+            DeletePresetCommand = new RelayCommand(DeletePreset);
+            EditPresetCommand = new RelayCommand(EditPreset);
         }
         /// <summary>
         /// These values are derived, so WPF is not told when they change; each change to the
         /// presets or the selection raises PropertyChanged for all three.
         /// </summary>
-        public bool IsAddNewPresetPossible { get { if (this.presetColors.Count < maxNumberOfPresets) { return true; } return false; } }
-        public bool IsEditPresetPossible { get { if (this.presetComboBox.SelectedIndex > 0) { return true; } return false; } }
-        public bool IsClearAllPresetsPossible { get { if (this.presetComboBox.Items.Count > 1) { return true; } return false; } }
+        public bool IsAddNewPresetPossible => this.presetColors.Count < maxNumberOfPresets;
+        public bool IsEditPresetPossible => this.presetComboBox.SelectedIndex > 0;
+        public bool IsClearAllPresetsPossible => this.presetComboBox.Items.Count > 1;
         public ICommand DeletePresetCommand { get; private set; }
         public ICommand EditPresetCommand { get; private set; }
 
@@ -223,9 +223,9 @@ namespace DentalConfigControl
                     {
                         this.presetColors[this.presetComboBox.SelectedIndex - 1] = new Tuple<string, string>(primary.ToString(), secondary.ToString());
                         // The rebuild clears the selection, so the index is kept and restored.
-                        var temp = this.presetComboBox.SelectedIndex;
+                        var selectedIndex = this.presetComboBox.SelectedIndex;
                         FillBackgroundColorComboBox();
-                        this.presetComboBox.SelectedIndex = temp;
+                        this.presetComboBox.SelectedIndex = selectedIndex;
                     }
                 }
             }
@@ -275,10 +275,10 @@ namespace DentalConfigControl
                     // Labels are numbered from the list position, so the remaining presets are
                     // renumbered after a delete.
                     item.Content = Translation.StringFormat("ColorPickerSettingsControl.PresetColor", i + 1);
-                    Color c = (Color)ColorConverter.ConvertFromString(presetColors[i].Item1);
-                    Color c2 = (Color)ColorConverter.ConvertFromString(presetColors[i].Item2);
-                    item.Background = new LinearGradientBrush(c, c2, 0.0);
-                    SetForegroundColorBasedOnLuminance(item, c);
+                    Color topColor = (Color)ColorConverter.ConvertFromString(presetColors[i].Item1);
+                    Color bottomColor = (Color)ColorConverter.ConvertFromString(presetColors[i].Item2);
+                    item.Background = new LinearGradientBrush(topColor, bottomColor, 0.0);
+                    SetForegroundColorBasedOnLuminance(item, topColor);
                     this.presetComboBox.Items.Add(item);
                 }
             }
