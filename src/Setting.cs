@@ -1175,13 +1175,13 @@ namespace DentalConfigControl
         }
         public static Setting FromStringList(string ApplicationSettingName, IEnumerable<string> stringList, string overrideSelectedString)
         {
-            List<KeyValuePair<string, object>> l = new List<KeyValuePair<string, object>>();
+            List<KeyValuePair<string, object>> keyValues = new List<KeyValuePair<string, object>>();
             foreach (string s in stringList)
-                l.Add(new KeyValuePair<string, object>(DentalConfig.ConfigBase.Translation[s], s));
+                keyValues.Add(new KeyValuePair<string, object>(DentalConfig.ConfigBase.Translation[s], s));
 
             // Goes through the overload that does not translate the display name. The keys shown
             // are translations, while the stored values stay the raw strings.
-            return Setting.FromKeyValueList(ApplicationSettingName, l, overrideSelectedString, null, null);
+            return Setting.FromKeyValueList(ApplicationSettingName, keyValues, overrideSelectedString, null, null);
         }
         private void cb_SelectionChanged(object sender, WPF.Controls.SelectionChangedEventArgs e)
         {

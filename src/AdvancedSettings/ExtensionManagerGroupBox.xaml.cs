@@ -15,7 +15,7 @@ public partial class ExtensionManagerGroupBox : UserControl
         this.supportedExtensions = [];
         foreach (string ext in extentionList)
         {
-            SupportedExtension supportType = new()
+            SupportedExtension supportedExtension = new()
             {
                 ExtensionName = ext
             };
@@ -24,10 +24,10 @@ public partial class ExtensionManagerGroupBox : UserControl
                 // matches exactly, with case-sensitive comparison.
                 if (DentalConfig.ExtensionManager.AssocQueryString(DentalConfig.ExtensionManager.AssocStr.Friendlyappname, ext).Equals(friendlyAppName))
                 {
-                    supportType.IsAssociated = true;
+                    supportedExtension.IsAssociated = true;
                 }
 
-            this.supportedExtensions.Add(supportType);
+            this.supportedExtensions.Add(supportedExtension);
         }
 
         this.toggleButtonsList.ItemsSource = this.supportedExtensions;
